@@ -332,7 +332,7 @@ namespace AcBlockIndexPipeline
             }
         }
 
-        private static (List<string>, List<string>, List<string>) GetBlockInfos(string inputFile, List<BlockRepresentationData> blocks)
+        internal static (List<string>, List<string>, List<string>) GetBlockInfos(string inputFile, List<BlockRepresentationData> blocks)
         {
             List<string> svgInputs = new List<string>();
             List<string> textInputs = new List<string>();

@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using AcCloudFilesDialog.Base;
+using AcCloudFilesDialog.Extensions;
 
 namespace AcCloudFilesDialog.Views;
 

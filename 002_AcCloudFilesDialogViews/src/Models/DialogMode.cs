@@ -1,0 +1,7 @@
+namespace AcCloudFilesDialog.Models;
+
+public enum DialogMode
+{
+	Open,
+	Save
+}
