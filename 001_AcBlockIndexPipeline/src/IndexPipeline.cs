@@ -315,6 +315,10 @@ namespace AcBlockIndexPipeline
                     // timeout the method goes on and the engine process is not killed here, so its
                     // output may still be arriving while the writer is closed.
                     await Task.WhenAny(eventHandled.Task, Task.Delay(config.JobTimeout));
+                    // Exited can come before the last lines of output; once the process has exited,
+                    // WaitForExit also waits for the end of its output.
+                    if (engineProcess.HasExited)
+                        engineProcess.WaitForExit();
                     Logger.Instance.Log($"ExportBlocks Done: {dwgFile}");
                 }
             }
@@ -403,6 +407,10 @@ namespace AcBlockIndexPipeline
 
                     engineProcess.BeginOutputReadLine();
                     await Task.WhenAny(eventHandled.Task, Task.Delay(config.JobTimeout));
+                    // Exited can come before the last lines of output; once the process has exited,
+                    // WaitForExit also waits for the end of its output.
+                    if (engineProcess.HasExited)
+                        engineProcess.WaitForExit();
                     Logger.Instance.Log($"EncodeBlocks Done: " + string.Join(",", fileReprList.Select((i) => { return i.DrawingPath; }).ToArray()));
                 }
             }
