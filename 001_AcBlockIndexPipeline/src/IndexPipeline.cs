@@ -281,14 +281,14 @@ namespace AcBlockIndexPipeline
             // itself, not a file.
             string resultsJsonFile = dwgMetaDataFolder.TrimEnd('\\');
             TaskCompletionSource<bool> eventHandled = new TaskCompletionSource<bool>();
-            StreamWriter outputStream = new StreamWriter(reportFile);
+            StreamWriter outputStream = new StreamWriter(reportFile, false, Encoding.Latin1);
             try
             {
                 using (Process engineProcess = new Process())
                 {
                     engineProcess.StartInfo.RedirectStandardOutput = true;
                     // The engine writes its console output as UTF-16, so it is decoded as Unicode
-                    // here and re-encoded before it reaches the report file.
+                    // here and re-encoded as UTF-8 bytes, which the Latin1 report writer keeps.
                     engineProcess.StartInfo.StandardOutputEncoding = System.Text.Encoding.Unicode;
                     engineProcess.StartInfo.FileName = Path.Combine(engineFolder, "AcCoreConsole.exe");
                     engineProcess.StartInfo.CreateNoWindow = true;
@@ -312,13 +312,13 @@ namespace AcBlockIndexPipeline
                     engineProcess.Start();
                     engineProcess.BeginOutputReadLine();
                     // Whichever finishes first wins: process exit or the configured timeout. On
-                    // timeout the method goes on and the engine process is not killed here, so its
-                    // output may still be arriving while the writer is closed.
+                    // timeout the engine process is killed.
                     await Task.WhenAny(eventHandled.Task, Task.Delay(config.JobTimeout));
-                    // Exited can come before the last lines of output; once the process has exited,
-                    // WaitForExit also waits for the end of its output.
-                    if (engineProcess.HasExited)
-                        engineProcess.WaitForExit();
+                    if (!engineProcess.HasExited)
+                        engineProcess.Kill(true);
+                    // Exited can come before the last lines of output; WaitForExit also waits for
+                    // the end of its output.
+                    engineProcess.WaitForExit();
                     Logger.Instance.Log($"ExportBlocks Done: {dwgFile}");
                 }
             }
@@ -407,10 +407,11 @@ namespace AcBlockIndexPipeline
 
                     engineProcess.BeginOutputReadLine();
                     await Task.WhenAny(eventHandled.Task, Task.Delay(config.JobTimeout));
-                    // Exited can come before the last lines of output; once the process has exited,
-                    // WaitForExit also waits for the end of its output.
-                    if (engineProcess.HasExited)
-                        engineProcess.WaitForExit();
+                    if (!engineProcess.HasExited)
+                        engineProcess.Kill(true);
+                    // Exited can come before the last lines of output; WaitForExit also waits for
+                    // the end of its output.
+                    engineProcess.WaitForExit();
                     Logger.Instance.Log($"EncodeBlocks Done: " + string.Join(",", fileReprList.Select((i) => { return i.DrawingPath; }).ToArray()));
                 }
             }
@@ -430,7 +431,7 @@ namespace AcBlockIndexPipeline
         {
             var (ep, ApiKey, _) = AcDasLocalLauncher.Instance.Launch(engineFolder, config);
             Uri url = new Uri(ep);
-            ClientWebSocket client = new ClientWebSocket();
+            using ClientWebSocket client = new ClientWebSocket();
             await client.ConnectAsync(url, CancellationToken.None);
             Dictionary<string, WorkItem> encodeBlockWorkItems = new Dictionary<string, WorkItem>();
 
@@ -566,9 +567,8 @@ namespace AcBlockIndexPipeline
         private static void GetBlockRepresentationsFromBlock(string folderPath, string blockName, Dictionary<string, object> blockValue, Dictionary<string, BlockRepresentationData> blocks)
         {
             var handle = blockValue["handle"] as string;
-            // These casts produce null unless the converted value really is a List<string>; the
-            // array converter yields List<object>, so tags and params come out null here.
-            var tags = blockValue["tags"] as List<string>;
+            // The array converter yields lists of objects, so the strings are copied out of them.
+            var tags = (blockValue["tags"] as IList<object>)?.Cast<string>().ToList();
             var represents = blockValue["represents"] as Dictionary<string, object>;
             foreach (var represent in represents)
             {
@@ -576,15 +576,15 @@ namespace AcBlockIndexPipeline
                 // other keys are used as their own handle.
                 var rep_handle = represent.Key.StartsWith('*') ? handle : represent.Key;
                 var rep_value = represent.Value as Dictionary<string, object>;
-                // Keys are shared across all blocks and the header, so a later entry with the same
-                // key replaces an earlier one.
-                blocks[represent.Key] = new BlockRepresentationData
+                // Entries are keyed by handle across all blocks and the header, so a later entry
+                // with the same handle replaces an earlier one.
+                blocks[rep_handle] = new BlockRepresentationData
                 {
                     BlockName = blockName,
                     Code = rep_value["code"] as string,
                     Handle = rep_handle,
                     Tags = tags,
-                    Params = rep_value["params"] as List<string>,
+                    Params = (rep_value["params"] as IList<object>)?.Cast<string>().ToList(),
                     Svg = Path.GetFullPath(Path.Join(folderPath, rep_value["svg"] as string))
                 };
             }
@@ -620,10 +620,11 @@ namespace AcBlockIndexPipeline
             {
                 // Receive bytes from websocket. 
                 String received_msg = null;
-                // A single 8 KB buffer is reused for every fragment. Each fragment is decoded on
-                // its own, so a multi-byte UTF-8 character split across fragments will decode
-                // wrongly.
+                // A single 8 KB buffer is reused for every fragment. One decoder reads them all, so
+                // a multi-byte UTF-8 character split across fragments carries over to the next.
                 var buffer = new byte[8192];
+                var decoder = Encoding.UTF8.GetDecoder();
+                var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 var array_buffer = new ArraySegment<byte>(buffer);
                 var msg = await client.ReceiveAsync(array_buffer, CancellationToken.None);
 
@@ -631,7 +632,7 @@ namespace AcBlockIndexPipeline
                 {
                     if (msg.MessageType == WebSocketMessageType.Text)
                     {
-                        received_msg += Encoding.UTF8.GetString(buffer, 0, msg.Count);
+                        received_msg += new string(chars, 0, decoder.GetChars(buffer, 0, msg.Count, chars, 0, msg.EndOfMessage));
                     }
 
                     while (!msg.EndOfMessage)
@@ -639,7 +640,7 @@ namespace AcBlockIndexPipeline
                         msg = await client.ReceiveAsync(array_buffer, CancellationToken.None);
                         if (msg.MessageType == WebSocketMessageType.Text)
                         {
-                            received_msg += Encoding.UTF8.GetString(buffer, 0, msg.Count);
+                            received_msg += new string(chars, 0, decoder.GetChars(buffer, 0, msg.Count, chars, 0, msg.EndOfMessage));
                         }
                     }
 

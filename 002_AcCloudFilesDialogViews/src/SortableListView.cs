@@ -179,6 +179,7 @@ public partial class SortableListView : UserControl
 		{
 			notifyCollectionChanged2.CollectionChanged += UpdateItemsSource;
 		}
+		((ItemsControl)listView).ItemsSource = newValue;
 	}
 
 	private void UpdateItemsSource(object sender, NotifyCollectionChangedEventArgs e)

@@ -36,13 +36,13 @@ namespace EngineStandIn
             return 0;
         }
 
-        // A block with one representation, keyed '*' and its handle, drawn in its own SVG.
+        // A block with one representation, keyed '*' for the block itself and drawn in its own SVG.
         private static Dictionary<string, object> Block(string folder, string handle, string name, string text)
         {
             var svg = handle + ".svg";
             File.WriteAllText(Path.Combine(folder, svg), $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"256\" height=\"32\"><text x=\"4\" y=\"20\">{WebUtility.HtmlEncode(text)}</text></svg>");
             var representation = new { code = "BLOCK" + handle, @params = new string[0], svg };
-            return new() { ["handle"] = handle, ["tags"] = new[] { name }, ["represents"] = new Dictionary<string, object> { ["*" + handle] = representation } };
+            return new() { ["handle"] = handle, ["tags"] = new[] { name }, ["represents"] = new Dictionary<string, object> { ["*"] = representation } };
         }
     }
 }
