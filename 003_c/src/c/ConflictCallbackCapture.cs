@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using AcCloudFsMgd;
 
-namespace c
+namespace AcCloudFsMgd
 {
     internal partial class ConflictCallbackCapture : IDisposable
     {
